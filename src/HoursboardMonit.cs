@@ -92,9 +92,8 @@ namespace Hoursboard
 
         public static string GetCurrentUnixTimestamp()
         {
-            // Uses local time, not UTC, so the values are shifted by the machine's UTC offset. The
-            // int cast truncates fractional seconds.
-            int t = (int)System.DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
+            // The int cast truncates fractional seconds.
+            int t = (int)System.DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
             return t.ToString();
         }
 
