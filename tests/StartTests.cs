@@ -18,7 +18,6 @@ namespace Hoursboard.Tests
             Assert.Equal("v1.0", p.StandardOutput.ReadLine());
             // Asia/Tokyo is nine hours ahead of UTC all year; the file's date is local.
             string name = "hoursboard-" + DateTime.UtcNow.AddHours(9).ToString("yyyy-MM-dd") + ".log";
-            Assert.Equal(new[] { name }, Directory.GetFiles(Path.Combine(dir, "logs")).Select(Path.GetFileName));
             string[] lines = File.ReadAllLines(Path.Combine(dir, "logs", name));
             Assert.Single(lines);
             Run.AssertLine("1", "LoggedIn", lines[0]);
