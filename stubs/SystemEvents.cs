@@ -1,4 +1,4 @@
-// Stand-in for the Windows session notifications (lock, unlock, logoff and shutdown), which Mono
+// Stand-in for the Windows session notifications (lock, unlock and session end), which Mono
 // never raises. It is compiled in only when not building on Windows. It is driven by a plain text
 // file named by the environment variable SESSION_EVENTS, read from its start and then followed as
 // lines are appended: "lock" and "unlock" raise SessionSwitch, "shutdown" raises SessionEnding.
