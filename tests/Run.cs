@@ -38,6 +38,13 @@ namespace Hoursboard.Tests
             return Process.Start(info);
         }
 
+        /// <summary>Closes the program's input, so Console.ReadLine returns, and waits for its end.</summary>
+        public static void Stop(Process program)
+        {
+            program.StandardInput.Close();
+            Assert.True(program.WaitForExit(30000));
+        }
+
         /// <summary>Checks a "code,unix-seconds[,tag]" line whose seconds are now.</summary>
         public static void AssertLine(string code, string tag, string line)
         {

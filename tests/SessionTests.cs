@@ -42,12 +42,6 @@ namespace Hoursboard.Tests
             WaitForLines(1);
         }
 
-        void Stop()
-        {
-            program.StandardInput.Close();
-            Assert.True(program.WaitForExit(30000));
-        }
-
         static string[] Xdotool(string args)
         {
             ProcessStartInfo info = new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true };
@@ -88,7 +82,7 @@ namespace Hoursboard.Tests
             Start();
             Send(sessionEvent);
             Run.AssertLine(code, tag, WaitForLines(2)[1]);
-            Stop();
+            Run.Stop(program);
         }
 
         [Fact]
@@ -105,7 +99,7 @@ namespace Hoursboard.Tests
             string[] lines = WaitForLines(3);
             Run.AssertLine("2", "dc", lines[2]);
             Assert.Equal(3, lines.Length);
-            Stop();
+            Run.Stop(program);
         }
     }
 }

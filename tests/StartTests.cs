@@ -13,8 +13,7 @@ namespace Hoursboard.Tests
         {
             string dir = Run.NewFolder();
             Process p = Run.Start(dir, "TZ", "Asia/Tokyo");
-            p.StandardInput.Close();
-            Assert.True(p.WaitForExit(30000));
+            Run.Stop(p);
             Assert.Equal("v1.0", p.StandardOutput.ReadLine());
             // Asia/Tokyo is nine hours ahead of UTC all year; the file's date is local.
             string name = "hoursboard-" + DateTime.UtcNow.AddHours(9).ToString("yyyy-MM-dd") + ".log";
@@ -37,8 +36,7 @@ namespace Hoursboard.Tests
             string[] lines = before.Split('|');
             File.WriteAllLines(Run.LogPath(dir), lines);
             Process p = Run.Start(dir);
-            p.StandardInput.Close();
-            Assert.True(p.WaitForExit(30000));
+            Run.Stop(p);
             Assert.Equal(0, p.ExitCode);
             string[] after = File.ReadAllLines(Run.LogPath(dir));
             Assert.Equal(lines.Take(kept), after.Take(kept));
