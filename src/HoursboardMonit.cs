@@ -143,15 +143,14 @@ namespace Hoursboard
             string currValue;
             while ((line = sr.ReadLine()) != null)
             {
-                // When a line has the same timestamp as the line before it, its key is bumped by
-                // one second so SortedDictionary.Add does not throw. The line text itself is kept
-                // unchanged. A third equal timestamp, or a match with a non-adjacent line, still
-                // throws.
+                // When a line's timestamp is already a key, as when it equals the line before it,
+                // its key is bumped by a second until it is free, so SortedDictionary.Add does not
+                // throw. The line text itself is kept unchanged.
                 if (i != 0)
                 {
                     currValue = line2[1];
                     line2 = line.Split(',');
-                    if (line2[1] == currValue)
+                    while (logData.ContainsKey(line2[1]))
                     {
                         int newInt = Int32.Parse(line2[1]);
                         newInt++;

@@ -27,7 +27,9 @@ namespace Hoursboard
             // This is modal, so the caller blocks until OK or the close box is used. Closing the
             // window returns whatever text was typed, which may be empty.
             prompt.ShowDialog();
-            return textBox.Text;
+            string answer = textBox.Text;
+            prompt.Dispose();
+            return answer;
         }
     }
 }
