@@ -140,7 +140,6 @@ namespace Hoursboard
             int i = 0;
             SortedDictionary<string, string> logData = new SortedDictionary<string, string>();
             string[] line2 = new string[0];
-            string currValue;
             while ((line = sr.ReadLine()) != null)
             {
                 // When a line's timestamp is already a key, as when it equals the line before it,
@@ -148,7 +147,6 @@ namespace Hoursboard
                 // throw. The line text itself is kept unchanged.
                 if (i != 0)
                 {
-                    currValue = line2[1];
                     line2 = line.Split(',');
                     while (logData.ContainsKey(line2[1]))
                     {
@@ -161,8 +159,7 @@ namespace Hoursboard
                 {
                     line2 = line.Split(',');
                 }
-                string k = line2[1];
-                logData.Add(k, line);
+                logData.Add(line2[1], line);
                 i++;
             }
             sr.Close();
