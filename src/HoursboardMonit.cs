@@ -139,7 +139,7 @@ namespace Hoursboard
             string line = "";
             int i = 0;
             SortedDictionary<string, string> logData = new SortedDictionary<string, string>();
-            string[] line2 = new string[0];
+            string[] fields = new string[0];
             while ((line = sr.ReadLine()) != null)
             {
                 // When a line's timestamp is already a key, as when it equals the line before it,
@@ -147,19 +147,19 @@ namespace Hoursboard
                 // throw. The line text itself is kept unchanged.
                 if (i != 0)
                 {
-                    line2 = line.Split(',');
-                    while (logData.ContainsKey(line2[1]))
+                    fields = line.Split(',');
+                    while (logData.ContainsKey(fields[1]))
                     {
-                        int newInt = Int32.Parse(line2[1]);
+                        int newInt = Int32.Parse(fields[1]);
                         newInt++;
-                        line2[1] = newInt.ToString();
+                        fields[1] = newInt.ToString();
                     }
                 }
                 else
                 {
-                    line2 = line.Split(',');
+                    fields = line.Split(',');
                 }
-                logData.Add(line2[1], line);
+                logData.Add(fields[1], line);
                 i++;
             }
             sr.Close();
